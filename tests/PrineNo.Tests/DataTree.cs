@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace PrineNo.Tests
+{
+    /// <summary>
+    /// Points ALLUSERSPROFILE at one temp folder before the first test; the service logs into it
+    /// from its first use on, so every test that reaches the service shares this collection.
+    /// </summary>
+    [CollectionDefinition("data tree")]
+    public class DataTree : ICollectionFixture<DataTree>
+    {
+        public DataTree()
+        {
+            Environment.SetEnvironmentVariable("ALLUSERSPROFILE", NewFolder());
+        }
+
+        public static string NewFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prineno-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        public static string ReadLog()
+        {
+            string file = Path.Combine(PrineNoUtil.GetAppDataHome(), PrineNoConstants.LOG_HOME, Logging.Logger.LOG_FILE_NAME);
+            using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                return new StreamReader(stream).ReadToEnd();
+            }
+        }
+    }
+}
