@@ -5,13 +5,14 @@ using System.ServiceProcess;
 using System.Threading;
 using System.Xml;
 
+using PrineNo.IPC;
 using PrineNo.Logging;
 
 namespace PrineNo
 {
     /// <summary>
     /// The melteren update service: checks the update server on a timer, downloads and unpacks
-    /// newer updates into the data tree and flags them as pending.
+    /// newer updates into the data tree, flags them as pending and tells the client to show.
     /// </summary>
     public class MelterenUpdater : ServiceBase
     {
@@ -77,6 +78,7 @@ namespace PrineNo
                         return;
                     }
                     list.Save(Path.Combine(updatesHome, PrineNoConstants.UPDATES_LIST_DEST_FILE_NAME));
+                    bool unpacked = false;
                     foreach (XmlElement update in list.SelectNodes("/updates/update"))
                     {
                         string version = update.GetAttribute("version");
@@ -91,6 +93,11 @@ namespace PrineNo
                         PrineNoUtil.UnzipArchive(archive, Path.Combine(updatesHome, PrineNoConstants.UPDATE_DIST_DIR));
                         File.WriteAllText(Path.Combine(updatesHome, PrineNoConstants.UPDATES_FLAG), version);
                         Log.Write("Update " + version + " is pending.");
+                        unpacked = true;
+                    }
+                    if (unpacked)
+                    {
+                        ShowClient();
                     }
                 }
                 File.WriteAllText(timestampFile, PrineNoUtil.CurrentTimeMillis().ToString());
@@ -99,6 +106,21 @@ namespace PrineNo
             {
                 Log.Write("Update check failed: " + e.Message);
                 Log.Debug(e);
+            }
+        }
+
+        /// <summary>
+        /// Sends MELTEREN_SHOW_COMMAND to the client; a client that is not listening is only logged.
+        /// </summary>
+        private static void ShowClient()
+        {
+            try
+            {
+                Log.Write("Client replied: " + new RemoteProcess().SendCommand(PrineNoConstants.MELTEREN_SHOW_COMMAND));
+            }
+            catch (Exception e)
+            {
+                Log.Write("The melteren client could not be reached: " + e.Message);
             }
         }
 

@@ -17,11 +17,27 @@ namespace PrineNo.Tests
         private readonly List<string> requests = new List<string>();
 
         [Fact]
-        public void CheckUnpacksANewerUpdateFlagsItAndWaitsOutThePeriod()
+        public void CheckUnpacksANewerUpdateFlagsItShowsTheClientAndWaitsOutThePeriod()
         {
+            var client = new TcpListener(IPAddress.Loopback, PrineNoConstants.DEFAULT_REMOTE_SHELL_PORT);
+            client.Start();
+            string command = null;
+            var listening = new Thread(() =>
+            {
+                using (TcpClient connection = client.AcceptTcpClient())
+                {
+                    command = new StreamReader(connection.GetStream()).ReadLine();
+                    byte[] reply = Encoding.UTF8.GetBytes("shown-by-client\n");
+                    connection.GetStream().Write(reply, 0, reply.Length);
+                }
+            }) { IsBackground = true };
+            listening.Start();
             using (Serve("2.10.0"))
             {
                 new MelterenUpdater().CheckForUpdates();
+                Assert.Equal(PrineNoConstants.MELTEREN_SHOW_COMMAND, command);
+                client.Stop();
+                Assert.Contains("Client replied: shown-by-client", DataTree.ReadLog());
                 Assert.Equal("new files", File.ReadAllText(Path.Combine(updates, PrineNoConstants.UPDATE_DIST_DIR, "readme.txt")));
                 Assert.True(File.Exists(Path.Combine(updates, PrineNoConstants.UPDATES_FLAG)));
                 Assert.True(File.Exists(Path.Combine(updates, PrineNoConstants.UPDATES_LIST_DEST_FILE_NAME)));
