@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.IO.Compression;
+using System.Text;
 using Xunit;
 
 namespace PrineNo.Tests
@@ -19,6 +21,17 @@ namespace PrineNo.Tests
         public static string NewFolder()
         {
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "prineno-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        public static byte[] Gzip(string text)
+        {
+            var gzipped = new MemoryStream();
+            using (var gzip = new GZipStream(gzipped, CompressionMode.Compress))
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                gzip.Write(bytes, 0, bytes.Length);
+            }
+            return gzipped.ToArray();
         }
 
         public static string ReadLog()

@@ -1,7 +1,4 @@
 using System.IO;
-using GZipStream = System.IO.Compression.GZipStream;
-using CompressionMode = System.IO.Compression.CompressionMode;
-using System.Text;
 using Ionic.Zip;
 using Xunit;
 
@@ -15,11 +12,7 @@ namespace PrineNo.Tests
         {
             string dir = DataTree.NewFolder();
             string gz = Path.Combine(dir, "list.xml.gz");
-            using (var gzip = new GZipStream(File.Create(gz), CompressionMode.Compress))
-            {
-                byte[] xml = Encoding.UTF8.GetBytes("<updates><update version=\"2.10.0\"/></updates>");
-                gzip.Write(xml, 0, xml.Length);
-            }
+            File.WriteAllBytes(gz, DataTree.Gzip("<updates><update version=\"2.10.0\"/></updates>"));
             Assert.Equal("<updates><update version=\"2.10.0\" /></updates>", PrineNoUtil.DecompressGzipXML(gz).OuterXml);
 
             string plain = Path.Combine(dir, "list.xml");

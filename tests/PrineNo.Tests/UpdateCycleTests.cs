@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -80,13 +79,7 @@ namespace PrineNo.Tests
                 PrineNoConstants.UPDATE_SERVER_KEY + "=" + server + "\n");
 
             var files = new Dictionary<string, byte[]>();
-            var list = new MemoryStream();
-            using (var gzip = new GZipStream(list, CompressionMode.Compress))
-            {
-                byte[] xml = Encoding.UTF8.GetBytes("<updates><update version=\"" + version + "\" url=\"" + server + "update.zip\"/></updates>");
-                gzip.Write(xml, 0, xml.Length);
-            }
-            files["/upd-list.xml.gz"] = list.ToArray();
+            files["/upd-list.xml.gz"] = DataTree.Gzip("<updates><update version=\"" + version + "\" url=\"" + server + "update.zip\"/></updates>");
             var zip = new MemoryStream();
             using (var archive = new Ionic.Zip.ZipFile())
             {
