@@ -46,17 +46,19 @@ namespace PrineNo
         /// <param name="sourceFilePath">Path to the compressed source file</param>
         public static System.Xml.XmlDocument DecompressGzipXML(string sourceFilePath)
         {
+            FileStream inFileStream = null;
+            System.IO.Compression.GZipStream decompStream = null;
             try
             {
                 // On any failure below, the exception is logged and null is returned, so callers
                 // must check for null rather than catch.
                 MelterenUpdater.Log.Debug("Decompressing file: " + sourceFilePath);
                 // Get handle for the source file
-                FileStream inFileStream = File.OpenRead(sourceFilePath);
+                inFileStream = File.OpenRead(sourceFilePath);
 
                 // Create compression stream that gives direct access to decompressed 
                 // data while reading the compressed stm set
-                System.IO.Compression.GZipStream decompStream = new System.IO.Compression.GZipStream(
+                decompStream = new System.IO.Compression.GZipStream(
                     inFileStream,
                     System.IO.Compression.CompressionMode.Decompress);
                 StreamReader sr = new StreamReader(decompStream);
@@ -66,8 +68,6 @@ namespace PrineNo
                 MelterenUpdater.Log.Debug("upd-list.xml: " + upd);
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
                 doc.LoadXml(upd);
-                // The streams are closed only on success; if reading or parsing throws, they are
-                // left to finalization.
                 decompStream.Close();
                 inFileStream.Close();
                 MelterenUpdater.Log.Debug("File Decompression finished.");
@@ -78,6 +78,9 @@ namespace PrineNo
                 MelterenUpdater.Log.Debug("Decompression failed.");
                 MelterenUpdater.Log.Debug("source file path: " + sourceFilePath);
                 MelterenUpdater.Log.Debug(e);
+                // Close the streams here too, so that the file can be overwritten or deleted
+                if (decompStream != null) decompStream.Close();
+                if (inFileStream != null) inFileStream.Close();
             }
             return null;
         }

@@ -18,6 +18,7 @@ namespace PrineNo.Tests
             string plain = Path.Combine(dir, "list.xml");
             File.WriteAllText(plain, "<updates/>");
             Assert.Null(PrineNoUtil.DecompressGzipXML(plain));
+            File.WriteAllBytes(plain, DataTree.Gzip("<updates/>"));
         }
 
         [Fact]
