@@ -227,8 +227,7 @@ namespace PrineNo
             // Requires at least three dot-separated parts; fewer throw IndexOutOfRangeException,
             // extra parts are ignored, and non-numeric parts make int.Parse throw FormatException.
             string[] versionArray = version.Split('.');
-            ClientVersion v = new ClientVersion(versionArray[0], versionArray[1], versionArray[2]);
-            return v;
+            return new ClientVersion(versionArray[0], versionArray[1], versionArray[2]);
         }
         #endregion
 
