@@ -65,7 +65,7 @@ namespace PrineNo
                 String upd = sr.ReadToEnd();
                 // The whole decompressed list is logged at debug level, so large lists produce
                 // large log entries.
-                MelterenUpdater.Log.Debug("upd-list.xml: " + upd);
+                MelterenUpdater.Log.Debug(PrineNoConstants.UPDATES_LIST_DEST_FILE_NAME + ": " + upd);
                 System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
                 doc.LoadXml(upd);
                 decompStream.Close();
