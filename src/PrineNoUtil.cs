@@ -195,20 +195,20 @@ namespace PrineNo
             // Example: "2.10.0" is newer than "2.9.14" because 10 > 9, even though a string
             // comparison would say otherwise.
             ClientVersion current = ParseVersion(PrineNoConstants.UPDATE_SERVICE_VERSION);
-            ClientVersion can = ParseVersion(candidate);
-            if (can.major > current.major)
+            ClientVersion candidateVersion = ParseVersion(candidate);
+            if (candidateVersion.major > current.major)
             {
                 return true;
             }
-            else if (can.major == current.major)
+            else if (candidateVersion.major == current.major)
             {
-                if (can.minor > current.minor)
+                if (candidateVersion.minor > current.minor)
                 {
                     return true;
                 }
-                else if (can.minor == current.minor)
+                else if (candidateVersion.minor == current.minor)
                 {
-                    if (can.release > current.release)
+                    if (candidateVersion.release > current.release)
                         return true;
                     else
                         return false;
